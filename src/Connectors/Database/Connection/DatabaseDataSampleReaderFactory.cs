@@ -1,0 +1,17 @@
+using System.Data.Common;
+using FendaVia.Renrivan.Connectors.Database.Results;
+
+namespace FendaVia.Renrivan.Connectors.Database.Connection;
+
+public interface IDatabaseDataSampleReaderFactory
+{
+    IDatabaseDataSampleReader Create(DatabaseConnectionBase databaseConnection);
+}
+
+public class DatabaseDataSampleReaderFactory : IDatabaseDataSampleReaderFactory
+{
+    public IDatabaseDataSampleReader Create(DatabaseConnectionBase databaseConnection)
+    {
+        return new DatabaseDataSampleReader(databaseConnection.DatabaseProviderFactory);
+    }
+}
