@@ -17,7 +17,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
     /// Pour les valeurs {start} et {end}, elles sont mises entre simple quotes pour correspondre à
     /// un simple non ambigu. Pour les valeurs des tags, un paramètre est généré avec la valeur du tag.
     /// </summary>
-    [DataContract(Namespace = Constants.XmlNamespace)]
+    [DataContract(Namespace = Consts.DataContractNamespace)]
     [LocalizableDisplayName(typeof(DatabaseResources), nameof(DatabaseResources.DatabaseCustomQueryDataProvider))]
     public class DatabaseCustomQueryDataProvider : DatabaseQueryDataProviderBase
     {

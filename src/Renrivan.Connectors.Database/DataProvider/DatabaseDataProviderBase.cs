@@ -6,7 +6,7 @@ using FendaVia.Renrivan.Connectors.Database.Results;
 
 namespace FendaVia.Renrivan.Connectors.Database.DataProvider
 {
-    [DataContract(Namespace = Constants.XmlNamespace)]
+    [DataContract(Namespace = Consts.DataContractNamespace)]
     [KnownType(typeof(DatabaseCustomQueryDataProvider))]
     [KnownType(typeof(DatabaseTemplateQueryDataProvider))]
     public abstract class DatabaseDataProviderBase

@@ -50,9 +50,9 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             return context.Sources.Select<DatabaseDataConnectorSource, string>((DatabaseDataConnectorSource src) => src.Tag);
         }
 
-        public static string FormatAlias(this DatabaseAliasFormatting aliasFormatting, string aliasName)
+        public static string FormatAlias(this DatabaseAliasFormatting? aliasFormatting, string aliasName)
         {
-            if (aliasFormatting == DatabaseAliasFormatting.NoFormatting || string.IsNullOrWhiteSpace(aliasName))
+            if (aliasFormatting == DatabaseAliasFormatting.None || string.IsNullOrWhiteSpace(aliasName))
             {
                 return aliasName;
             }

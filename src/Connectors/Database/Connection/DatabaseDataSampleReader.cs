@@ -6,19 +6,6 @@ using FendaVia.Renrivan.Connectors.Database.Results;
 
 namespace FendaVia.Renrivan.Connectors.Database.Connection;
 
-public interface IDatabaseDataSampleReader
-{
-    Task<DatabaseTaggedDataSamples> SelectAsync(DbConnection connection, string sql, CancellationToken cancellationToken = default);
-
-    Task<DatabaseTaggedDataSamples> SelectAsync(DbConnection connection, string parameterizedSql, IEnumerable<string> tagParameters,
-        CancellationToken cancellationToken = default);
-
-    DatabaseTaggedDataSamples Select(DbConnection connection, string sql, CancellationToken cancellationToken = default);
-
-    DatabaseTaggedDataSamples Select(DbConnection connection, string parameterizedSql, IEnumerable<string> tagParameters,
-        CancellationToken cancellationToken = default);
-}
-
 public class DatabaseDataSampleReader : IDatabaseDataSampleReader
 {
     private static readonly TraceSource traceSource = TraceSourceExtensions.Create<DatabaseDataSampleReader>();

@@ -3,11 +3,6 @@ using FendaVia.Renrivan.Connectors.Database.Results;
 
 namespace FendaVia.Renrivan.Connectors.Database.Connection;
 
-public interface IDatabaseDataSampleReaderFactory
-{
-    IDatabaseDataSampleReader Create(DatabaseConnectionBase databaseConnection);
-}
-
 public class DatabaseDataSampleReaderFactory : IDatabaseDataSampleReaderFactory
 {
     public IDatabaseDataSampleReader Create(DatabaseConnectionBase databaseConnection)

@@ -129,7 +129,7 @@ public abstract class DatabaseQueryDataProviderBase : DatabaseDataProviderBase
                     yield return new DatabaseDataProviderQueryContext(
                         selectedSources,
                         (IEnumerable<DatabaseDataConnectorSource> src) => this.GenerateBulkReadQuery(src, earliestStart, latestEnd, query.TimeZone),
-                        canUseBulkRead: true, sendTagsAsParameters: SendTagsAsParameters)
+                        isBulkRead: true, sendTagParameters: SendTagsAsParameters)
                     {
                         TimeZone = query.TimeZone
                     };
@@ -144,7 +144,7 @@ public abstract class DatabaseQueryDataProviderBase : DatabaseDataProviderBase
             {
                 yield return new DatabaseDataProviderQueryContext([source.Source as DatabaseDataConnectorSource],
                     (IEnumerable<DatabaseDataConnectorSource> src) => this.GenerateSingleReadQuery(src, source.StartTime, source.EndTime, query.TimeZone),
-                    canUseBulkRead: false, sendTagsAsParameters: SendTagsAsParameters)
+                    isBulkRead: false, sendTagParameters: SendTagsAsParameters)
                 {
                     TimeZone = query.TimeZone
                 };
