@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using System.Xml;
 using FendaVia.Renrivan.Connectors.Database.Connection;
 using FendaVia.Renrivan.Connectors.Database.DataProvider;
 using FendaVia.Renrivan.Connectors.Database.Results;
@@ -57,8 +56,9 @@ public class AcquisitionTests
 
         Assert.Equal(A, result.Samples["A"]);
         Assert.Equal(B, result.Samples["B"]);
-        Assert.All(provider.PrepareQueryExecutionContexts(Query(connector, "A", "B")), context => Assert.False(context.IsBulkRead));
-        Assert.Equal(2, provider.PrepareQueryExecutionContexts(Query(connector, "A", "B")).Count());
+        DatabaseDataProviderQueryContext[] contexts = provider.PrepareQueryExecutionContexts(Query(connector, "A", "B")).ToArray();
+        Assert.Equal(["A", "B"], contexts.Select(context => Assert.Single(context.Sources).Tag));
+        Assert.All(contexts, context => Assert.False(context.IsBulkRead));
     }
 
     [Theory]
