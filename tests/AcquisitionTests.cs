@@ -105,7 +105,7 @@ public class AcquisitionTests
     [Theory]
     [InlineData(AcquisitionMode.ASync)]
     [InlineData(AcquisitionMode.Sync)]
-    public void A_failing_query_is_reported_for_each_time_series(AcquisitionMode mode)
+    public void A_failing_query_or_one_without_SQL_is_reported_for_each_time_series(AcquisitionMode mode)
     {
         DatabaseTemplateQueryDataProvider provider = Host.Template();
         provider.Table = "Missing";
@@ -115,6 +115,12 @@ public class AcquisitionTests
         Assert.Empty(result.Samples);
         Assert.Equal(["A", "B"], result.Errors.Keys.Order());
         Assert.All(result.Errors.Values, error => Assert.Contains("no such table: Missing", Assert.IsType<SqliteException>(error).Message));
+
+        Acquisition withoutSql = Host.Acquire(Host.Connector(Host.Measures, new DatabaseCustomQueryDataProvider { CustomQuery = " " }, mode), ["A", "B"]);
+
+        Assert.Empty(withoutSql.Samples);
+        Assert.Equal(["A", "B"], withoutSql.Errors.Keys.Order());
+        Assert.All(withoutSql.Errors.Values, error => Assert.IsType<DatabaseDataConnectorException>(error));
     }
 
     [Fact]

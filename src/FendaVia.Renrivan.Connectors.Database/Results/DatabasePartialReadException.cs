@@ -21,6 +21,7 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
         }
 
         protected DatabasePartialReadException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
     }

@@ -176,7 +176,9 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
 
                 foreach (DatabaseDataConnectorSource databaseDataConnectorSource in sourcesNotReturned)
                 {
-                    yield return new DatabaseAcquisitionResultItem(databaseDataConnectorSource, null, null);
+                    Func<DatabaseReadError, bool> isSourceError = err => string.Compare(err.Tag, databaseDataConnectorSource.Tag, StringComparison.OrdinalIgnoreCase) == 0;
+                    yield return new DatabaseAcquisitionResultItem(databaseDataConnectorSource, samples.GenerateErrorSamples(null, isSourceError),
+                        GenerateDatabasePartialReadException(databaseDataConnectorSource.Tag, context.IsBulkRead, samples.Errors.Where(isSourceError)));
                 }
             }
         }

@@ -22,6 +22,7 @@ public class DatabaseDataConnectorException : InvalidOperationException
 	}
 
 	protected DatabaseDataConnectorException(SerializationInfo info, StreamingContext context)
+		: base(info, context)
 	{
 	}
 

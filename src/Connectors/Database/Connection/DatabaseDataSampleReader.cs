@@ -50,6 +50,7 @@ public class DatabaseDataSampleReader : IDatabaseDataSampleReader
             virtualIndex++;
         }
 
+        cancellationToken.ThrowIfCancellationRequested();
         return new DatabaseTaggedDataSamples(results, errors);
     }
 

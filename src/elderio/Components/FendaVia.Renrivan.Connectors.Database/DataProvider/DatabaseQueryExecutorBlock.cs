@@ -189,7 +189,7 @@ public class DatabaseQueryExecutorBlock
         int maxAttempt,
         Guid executorId)
     {
-        int totalAttempt = 0;
+        int totalAttempt = 1;
         DatabaseAcquisitionResult results = null;
         Exception unhandledException = null;
         bool failed = false;
@@ -199,10 +199,10 @@ public class DatabaseQueryExecutorBlock
                 .Handle<DbException>()
                 .Or<InvalidOperationException>()
                 .Or<DbException>()
-                .WaitAndRetryAsync(maxAttempt, numAttempt =>
+                .WaitAndRetryAsync(maxAttempt - 1, numAttempt =>
                 {
-                    totalAttempt = numAttempt;
-                    traceSource.TraceVerbose($"[DatabaseQueryExecutorBlock][ExecuteQueryAsync][Context: {context.Id}] Execute query for context {context} - Attempt number {numAttempt} / {maxAttempt}");
+                    totalAttempt = numAttempt + 1;
+                    traceSource.TraceVerbose($"[DatabaseQueryExecutorBlock][ExecuteQueryAsync][Context: {context.Id}] Execute query for context {context} - Attempt number {totalAttempt} / {maxAttempt}");
                     return TimeSpan.FromMilliseconds(numAttempt * 100);
                 })
                 .ExecuteAsync(async (ct) =>
@@ -262,7 +262,9 @@ public class DatabaseQueryExecutorBlock
         if (string.IsNullOrWhiteSpace(sql))
         {
             traceSource.TraceError($"[DatabaseQueryExecutorBlock][ExecuteQueryAsync][Context: {context.Id}]  Query execution aborted for context {context} because no sql query could be generated!");
-            return DatabaseAcquisitionResult.CreateErrorResult(DatabaseDataConnectorException.CreateErrorWhenGeneratingSqlQuery(context), context.Sources);
+            DatabaseAcquisitionResult sqlErrorResult = DatabaseAcquisitionResult.CreateErrorResult(DatabaseDataConnectorException.CreateErrorWhenGeneratingSqlQuery(context), context.Sources);
+            globalResults?.Add(sqlErrorResult);
+            return sqlErrorResult;
         }
 
         traceSource.TraceVerbose($"[DatabaseQueryExecutorBlock][ExecuteQueryAsync][Context: {context.Id}] Starting query context execution for {context} having {context.TagCount} tags");
@@ -301,7 +303,9 @@ public class DatabaseQueryExecutorBlock
         if (samples == null)
         {
             traceSource.TraceError($"[DatabaseQueryExecutorBlock][ExecuteQueryAsync][Context: {context.Id}]  Query execution returned a unexpected null result! The result should be a non null enumerable.");
-            return DatabaseAcquisitionResult.CreateErrorResult(DatabaseDataConnectorException.CreateBadResponseFromDataSampleReader(sql), context.Sources);
+            DatabaseAcquisitionResult readerErrorResult = DatabaseAcquisitionResult.CreateErrorResult(DatabaseDataConnectorException.CreateBadResponseFromDataSampleReader(sql), context.Sources);
+            globalResults?.Add(readerErrorResult);
+            return readerErrorResult;
         }
 
 
