@@ -6,7 +6,7 @@ namespace FendaVia.Renrivan.Connectors.Database;
 
 public class DatabaseAcquisitionQuery
 {
-	public DatabaseAcquisitionQuery(DatabaseDataConnector connector, IDatabaseConnectionProvider connectionProvider, IDatabaseDataSampleReader dataSampleReader, IEnumerable<DataConnectorAcquisitionContextTimeSeries> sources = null, CancellationToken cancellationToken = default(CancellationToken))
+	public DatabaseAcquisitionQuery(DatabaseDataConnector connector, IDatabaseConnectionProvider connectionProvider, IDatabaseDataSampleReader dataSampleReader, IEnumerable<DataConnectorAcquisitionContextTimeSeries> sources = null, CancellationToken cancellationToken = default)
 	{
 		DatabaseDataConnector = connector;
 		ConnectionProvider = connectionProvider;

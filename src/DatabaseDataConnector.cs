@@ -92,11 +92,11 @@ public class DatabaseDataConnector : DataConnector
 		{
 			return acquiredSamples;
 		}
-		IDatabaseConnectionProviderFactory connectionProviderFactory = ((IServiceProvider)((IAcquisitionContextBase)context).Application).GetService<IDatabaseConnectionProviderFactory>();
-		IDatabaseDataSampleReader dataSampleReader = ((IServiceProvider)((IAcquisitionContextBase)context).Application).GetService<IDatabaseDataSampleReaderFactory>().Create(DatabaseConnection);
+		IDatabaseConnectionProviderFactory connectionProviderFactory = context.Application.GetService<IDatabaseConnectionProviderFactory>();
+		IDatabaseDataSampleReader dataSampleReader = context.Application.GetService<IDatabaseDataSampleReaderFactory>().Create(DatabaseConnection);
 		IDatabaseConnectionProvider connectionProvider = connectionProviderFactory.CreateProvider(DatabaseConnection);
-		IEnumerable<DataConnectorAcquisitionContextTimeSeries> sources = context.Sources.Where((DataConnectorAcquisitionContextTimeSeries s) => s.Source is DatabaseDataConnectorSource);
-		DatabaseAcquisitionQuery query = new DatabaseAcquisitionQuery(this, connectionProvider, dataSampleReader, sources, ((IAcquisitionContextBase)context).CancellationToken)
+		IEnumerable<DataConnectorAcquisitionContextTimeSeries> sources = context.Sources.Where(s => s.Source is DatabaseDataConnectorSource);
+		DatabaseAcquisitionQuery query = new DatabaseAcquisitionQuery(this, connectionProvider, dataSampleReader, sources, context.CancellationToken)
 		{
 			MaxConnectionAttempts = MaxConnectionAttempts,
 			MaxSimultaneousQueries = MaxSimultaneousQueries,
@@ -127,9 +127,9 @@ public class DatabaseDataConnector : DataConnector
 
 	private static List<DataConnectorAcquiredDataSamples> ConvertDatabaseResultsIntoDataAcquiredDataSamples(IDataConnectorAcquisitionContext context, IEnumerable<DatabaseAcquisitionResult> acquisitionResults, DataConnector connector)
 	{
-		traceSource.TraceVerbose($"[{((EntityBase)connector).Id}][{((EntityBase)connector).Name}] Transforming results in data acquired data samples");
+		traceSource.TraceVerbose($"[{connector.Id}][{connector.Name}] Transforming results in data acquired data samples");
 		List<DataConnectorAcquiredDataSamples> acquiredSamples = Enumerable.Empty<DataConnectorAcquiredDataSamples>().ToList();
-		foreach (DatabaseAcquisitionResultItem resultItem in acquisitionResults.SelectMany((DatabaseAcquisitionResult r) => r.Results))
+		foreach (DatabaseAcquisitionResultItem resultItem in acquisitionResults.SelectMany(r => r.Results))
 		{
 			if (resultItem.HasErrors)
 			{
@@ -140,7 +140,7 @@ public class DatabaseDataConnector : DataConnector
 				}
 			}
 			List<DataConnectorAcquiredDataSample<double>> samples = new List<DataConnectorAcquiredDataSample<double>>();
-			DateTime endTime = (context.Sources.FirstOrDefault((DataConnectorAcquisitionContextTimeSeries s) => s.Source == resultItem.Source)?.EndTime).GetValueOrDefault(DateTime.MaxValue);
+			DateTime endTime = context.Sources.FirstOrDefault(s => s.Source == resultItem.Source)?.EndTime ?? DateTime.MaxValue;
 			foreach (DatabaseDataSample sample in resultItem.Data)
 			{
 				if (sample.TextValue == null && !sample.NumericValue.HasValue)
@@ -174,13 +174,13 @@ public class DatabaseDataConnector : DataConnector
 		}
 		catch (OperationCanceledException ex)
 		{
-			traceSource.TraceWarning($"[{((EntityBase)this).Id}][{((EntityBase)this).Name}] Cancellation requested while acquiring data on {"DatabaseDataConnector"}. Detail : {ex.Message}");
+			traceSource.TraceWarning($"[{base.Id}][{base.Name}] Cancellation requested while acquiring data on {nameof(DatabaseDataConnector)}. Detail : {ex.Message}");
 			isCanceled = true;
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			traceSource.TraceException(ex2, $"[{((EntityBase)this).Id}][{((EntityBase)this).Name}] Error while acquiring data on {"DatabaseDataConnector"}. Detail : {ex2.Message}");
-			traceSource.TraceError($"[{((EntityBase)this).Id}][{((EntityBase)this).Name}] An exception where thrown while acquiring data. See the logs for more details.");
+			traceSource.TraceException(ex, $"[{base.Id}][{base.Name}] Error while acquiring data on {nameof(DatabaseDataConnector)}. Detail : {ex.Message}");
+			traceSource.TraceError($"[{base.Id}][{base.Name}] An exception where thrown while acquiring data. See the logs for more details.");
 			hasError = true;
 		}
 		return new GetDataAcquisitionResult(Enumerable.Empty<DatabaseAcquisitionResult>(), isCanceled, hasError);
@@ -188,18 +188,16 @@ public class DatabaseDataConnector : DataConnector
 
 	private GetDataAcquisitionResult GetDataFromAcquisitionDataProvider(DatabaseAcquisitionQuery query)
 	{
-		bool failed = false;
 		try
 		{
 			IEnumerable<DatabaseAcquisitionResult> results = AcquisitionDataProvider.GetData(query);
-			bool hasError = results.Any((DatabaseAcquisitionResult queryResult) => queryResult.Results.Any((DatabaseAcquisitionResultItem result) => result.HasErrors));
+			bool hasError = results.Any(queryResult => queryResult.Results.Any(result => result.HasErrors));
 			return new GetDataAcquisitionResult(results, query.CancellationToken.IsCancellationRequested, hasError);
 		}
 		catch (Exception ex)
 		{
-			traceSource.TraceException(ex, $"[{base.Id}][{base.Name}] Error while acquiring data on {"DatabaseDataConnector"}. Detail : {ex.Message}");
-			failed = true;
-			return new GetDataAcquisitionResult(Enumerable.Empty<DatabaseAcquisitionResult>(), isCanceled: false, failed);
+			traceSource.TraceException(ex, $"[{base.Id}][{base.Name}] Error while acquiring data on {nameof(DatabaseDataConnector)}. Detail : {ex.Message}");
+			return new GetDataAcquisitionResult(Enumerable.Empty<DatabaseAcquisitionResult>(), isCanceled: false, hasError: true);
 		}
 	}
 }

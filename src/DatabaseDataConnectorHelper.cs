@@ -13,7 +13,7 @@ public static class DatabaseDataConnectorHelper
 		{
 			return null;
 		}
-		DatabaseTextValueMapping databaseTextValueMapping = source.DatabaseDataConnector.DatabaseTextValuesMapping.FirstOrDefault((DatabaseTextValueMapping mapping) => string.Compare(mapping.Text, sample.TextValue, StringComparison.InvariantCultureIgnoreCase) == 0);
+		DatabaseTextValueMapping databaseTextValueMapping = source.DatabaseDataConnector.DatabaseTextValuesMapping.FirstOrDefault(mapping => string.Compare(mapping.Text, sample.TextValue, StringComparison.InvariantCultureIgnoreCase) == 0);
 		if (databaseTextValueMapping == null)
 		{
 			trace.TraceError(DatabaseResources.DatabaseMissingMapping, sample.TextValue, source.Tag);

@@ -29,7 +29,7 @@ public class DatabaseDataConnectorSource : TimeSeriesDataConnectorSource<double>
 	[Required]
 	public string Tag { get; set; }
 
-	public override LocalizableString DisplayName => (DatabaseDataConnector == null) ? LocalizableString.Empty : LocalizableString.FromString(((EntityBase)DatabaseDataConnector).Name);
+	public override LocalizableString DisplayName => (DatabaseDataConnector == null) ? LocalizableString.Empty : LocalizableString.FromString(DatabaseDataConnector.Name);
 
 	protected override DataConnector DataConnectorCore => DatabaseDataConnector;
 
