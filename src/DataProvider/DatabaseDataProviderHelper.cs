@@ -23,7 +23,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             bool isBulkRead,
             IEnumerable<DatabaseReadError> readErrors)
         {
-            if (readErrors == null || !readErrors.Any<DatabaseReadError>())
+            if (readErrors == null || !readErrors.Any())
             {
                 return null;
             }
@@ -32,7 +32,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
 
             stringBuilder.AppendLine($"Read error(s) detected on Tag : {tag} / IsBulkRead: {isBulkRead}. First {DatabasePartialReadExceptionMaxCount} error(s) detail :");
 
-            foreach (DatabaseReadError readError in readErrors.Take<DatabaseReadError>(DatabaseDataProviderHelper.DatabasePartialReadExceptionMaxCount))
+            foreach (DatabaseReadError readError in readErrors.Take(DatabasePartialReadExceptionMaxCount))
             {
                 stringBuilder.AppendLine($"  - {readError}. StackTrace: {readError.ErrorStackTrace}");
             }
@@ -47,7 +47,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
                 return Enumerable.Empty<string>();
             }
 
-            return context.Sources.Select<DatabaseDataConnectorSource, string>((DatabaseDataConnectorSource src) => src.Tag);
+            return context.Sources.Select(src => src.Tag);
         }
 
         public static string FormatAlias(this DatabaseAliasFormatting? aliasFormatting, string aliasName)
@@ -156,7 +156,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
                                     samples
                                     .GenerateErrorSamples(
                                         null,
-                                        (DatabaseReadError err) => string.Compare(err.Tag, source.Tag, StringComparison.OrdinalIgnoreCase) == 0));
+                                        err => string.Compare(err.Tag, source.Tag, StringComparison.OrdinalIgnoreCase) == 0));
                             }
 
                             yield return new DatabaseAcquisitionResultItem(source, dataSamples, readException);
@@ -172,7 +172,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
                 IEnumerable<DatabaseDataConnectorSource> sourcesNotReturned =
                     context
                         .Sources
-                        .Where((DatabaseDataConnectorSource src) => !processedSources.Contains(src));
+                        .Where(src => !processedSources.Contains(src));
 
                 foreach (DatabaseDataConnectorSource databaseDataConnectorSource in sourcesNotReturned)
                 {
@@ -186,7 +186,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         public static IEnumerable<DatabaseSmartBatchItem> CreateSmartBatches(IEnumerable<DataConnectorAcquisitionContextTimeSeries> contextTimeSeriesSources, DateTime time, TraceSource trace)
         {
             ValidationHelper.IsUtcDateTime(time, nameof(time));
-            ValidationHelper.IsNotNull<TraceSource>(trace, nameof(trace));
+            ValidationHelper.IsNotNull(trace, nameof(trace));
 
             if (contextTimeSeriesSources == null)
             {
@@ -198,7 +198,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             var timeMinus7Day = time.AddDays(-7d);
             var timeMinus90Day = time.AddDays(-90d);
             
-            DateTime timeOlderThan90Day = time.AddDays(-90d).AddSeconds(-1d);
+            DateTime timeOlderThan90Day = timeMinus90Day.AddSeconds(-1d);
 
             var databaseDataConnector = contextTimeSeriesSources?.FirstOrDefault()?.Source?.DataConnector;
             var groups = 
@@ -206,45 +206,33 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
                     {
                         {
                             timeMinus20Min,
-                            contextTimeSeriesSources.Where<DataConnectorAcquisitionContextTimeSeries>((DataConnectorAcquisitionContextTimeSeries source) => source.StartTime <= time && source.StartTime > timeMinus20Min)
+                            contextTimeSeriesSources.Where(source => source.StartTime <= time && source.StartTime > timeMinus20Min)
                         },
                         {
                             timeMinus1Day,
-                            contextTimeSeriesSources.Where<DataConnectorAcquisitionContextTimeSeries>((DataConnectorAcquisitionContextTimeSeries source) => source.StartTime <= timeMinus20Min && source.StartTime > timeMinus1Day)
+                            contextTimeSeriesSources.Where(source => source.StartTime <= timeMinus20Min && source.StartTime > timeMinus1Day)
                         },
                         {
                             timeMinus7Day,
-                            contextTimeSeriesSources.Where<DataConnectorAcquisitionContextTimeSeries>((DataConnectorAcquisitionContextTimeSeries source) => source.StartTime <= timeMinus1Day && source.StartTime > timeMinus7Day)
+                            contextTimeSeriesSources.Where(source => source.StartTime <= timeMinus1Day && source.StartTime > timeMinus7Day)
                         },
                         {
                             timeMinus90Day,
-                            contextTimeSeriesSources.Where<DataConnectorAcquisitionContextTimeSeries>((DataConnectorAcquisitionContextTimeSeries source) => source.StartTime <= timeMinus7Day && source.StartTime > timeMinus90Day)
+                            contextTimeSeriesSources.Where(source => source.StartTime <= timeMinus7Day && source.StartTime > timeMinus90Day)
                         },
                         {
                             timeOlderThan90Day,
-                            contextTimeSeriesSources.Where<DataConnectorAcquisitionContextTimeSeries>((DataConnectorAcquisitionContextTimeSeries source) => source.StartTime <= timeMinus90Day)
+                            contextTimeSeriesSources.Where(source => source.StartTime <= timeMinus90Day)
                         }
                     };
-            TraceSource traceSource1 = trace;
-            string infoMessage1 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] {groups.Count} batches have been created...";
-            traceSource1.TraceInformation(infoMessage1);
-            TraceSource traceSource2 = trace;
-            string infoMessage2 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 1 : {timeMinus20Min} => {time} - Number of items : {groups[timeMinus20Min].Count<DataConnectorAcquisitionContextTimeSeries>()}";
-            traceSource2.TraceInformation(infoMessage2);
-            TraceSource traceSource3 = trace;
-            string infoMessage3 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 2 : {timeMinus1Day} => {time} - Number of items : {groups[timeMinus1Day].Count<DataConnectorAcquisitionContextTimeSeries>()}";
-            traceSource3.TraceInformation(infoMessage3);
-            TraceSource traceSource4 = trace;
-            string infoMessage4 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 3 : {timeMinus7Day} => {time} - Number of items : {groups[timeMinus7Day].Count<DataConnectorAcquisitionContextTimeSeries>()}";
-            traceSource4.TraceInformation(infoMessage4);
-            TraceSource traceSource5 = trace;
-            string infoMessage5 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 4 : {timeMinus90Day} => {time} - Number of items : {groups[timeMinus90Day].Count<DataConnectorAcquisitionContextTimeSeries>()}";
-            traceSource5.TraceInformation(infoMessage5);
-            TraceSource traceSource6 = trace;
-            string infoMessage6 = $"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 5 : Before {timeOlderThan90Day} - Number of items : {groups[timeOlderThan90Day].Count<DataConnectorAcquisitionContextTimeSeries>()}";
-            traceSource6.TraceInformation(infoMessage6);
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] {groups.Count} batches have been created...");
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 1 : {timeMinus20Min} => {time} - Number of items : {groups[timeMinus20Min].Count()}");
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 2 : {timeMinus1Day} => {time} - Number of items : {groups[timeMinus1Day].Count()}");
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 3 : {timeMinus7Day} => {time} - Number of items : {groups[timeMinus7Day].Count()}");
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 4 : {timeMinus90Day} => {time} - Number of items : {groups[timeMinus90Day].Count()}");
+            trace.TraceInformation($"[{databaseDataConnector?.Id}][{databaseDataConnector?.Name}] Batch 5 : Before {timeOlderThan90Day} - Number of items : {groups[timeOlderThan90Day].Count()}");
             return groups
-                .Select<KeyValuePair<DateTime, IEnumerable<DataConnectorAcquisitionContextTimeSeries>>, DatabaseSmartBatchItem>(
+                .Select(
                     grp => new DatabaseSmartBatchItem(grp.Key, grp.Value))
                 .ToArray();
         }
@@ -255,8 +243,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             {
                 return Enumerable.Empty<IEnumerable<DataConnectorAcquisitionContextTimeSeries>>();
             }
-            var num = maxBatchSize ?? DatabaseConnectorConstants.DefaultMaxBatchSize;
-            return smartBatch.ContextTimeSeries.Batch(num);
+            return smartBatch.ContextTimeSeries.Batch(maxBatchSize ?? DatabaseConnectorConstants.DefaultMaxBatchSize);
         }
 
         /// <summary>
@@ -278,13 +265,13 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         /// </exception>
         public static IEnumerable<IEnumerable<T>> Batch<T>(this IEnumerable<T> source, int size)
         {
-            ValidationHelper.IsNotNull<IEnumerable<T>>(source, nameof(source));
-            ValidationHelper.IsGreaterThan<int>(size, 0, (string)null);
+            ValidationHelper.IsNotNull(source, nameof(source));
+            ValidationHelper.IsGreaterThan(size, 0, null);
             T[] buffer = null;
-            var num = 0;
+            var count = 0;
             if (size == 0)
             {
-                yield return source.Select<T, T>(x => x);
+                yield return source.Select(x => x);
             }
             else
             {
@@ -294,17 +281,17 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
                     {
                         buffer = new T[size];
                     }
-                    buffer[num++] = item;
-                    if (num == size)
+                    buffer[count++] = item;
+                    if (count == size)
                     {
-                        yield return buffer.Select<T, T>(x => x);
+                        yield return buffer.Select(x => x);
                         buffer = null;
-                        num = 0;
+                        count = 0;
                     }
                 }
-                if (buffer != null && num > 0)
+                if (buffer != null && count > 0)
                 {
-                    yield return buffer.Take<T>(num);
+                    yield return buffer.Take(count);
                 }
             }
         }
