@@ -44,7 +44,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         {
             get
             {
-                return !string.IsNullOrWhiteSpace(this.CustomQuery) && (this.CustomQuery.Contains(DatabaseCustomQueryDataProvider.TagsToken) || !this.CustomQuery.Contains(DatabaseCustomQueryDataProvider.TagToken));
+                return !string.IsNullOrWhiteSpace(this.CustomQuery) && (this.CustomQuery.Contains(TagsToken) || !this.CustomQuery.Contains(TagToken));
             }
         }
 
@@ -60,7 +60,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         {
             get
             {
-                return !string.IsNullOrEmpty(this.CustomQuery) && (this.CustomQuery.Contains(DatabaseCustomQueryDataProvider.TagToken) || this.CustomQuery.Contains(DatabaseCustomQueryDataProvider.TagsToken));
+                return !string.IsNullOrEmpty(this.CustomQuery) && (this.CustomQuery.Contains(TagToken) || this.CustomQuery.Contains(TagsToken));
             }
         }
 
@@ -68,7 +68,7 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         {
             ValidationHelper.IsNotNull(sources, nameof(sources));
 
-            DatabaseDataConnectorSource[] databaseDataConnectorSourceArray = sources.ToArray<DatabaseDataConnectorSource>();
+            DatabaseDataConnectorSource[] databaseDataConnectorSourceArray = sources.ToArray();
 
             if (databaseDataConnectorSourceArray.Length == 0)
             {
@@ -81,22 +81,22 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             {
                 DateTime valueToReplace = timeZone?.ConvertTimeFromUtc(start.Value) ?? start.Value;
 
-                stringBuilder.Replace(DatabaseCustomQueryDataProvider.StartToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
+                stringBuilder.Replace(StartToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
             }
 
             if (end.HasValue)
             {
                 DateTime valueToReplace = timeZone?.ConvertTimeFromUtc(end.Value) ?? end.Value;
 
-                stringBuilder.Replace(DatabaseCustomQueryDataProvider.EndToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
+                stringBuilder.Replace(EndToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
             }
 
             string replacementValue = string.Join(
                 ", ",
                 databaseDataConnectorSourceArray.Select(
-                    (DatabaseDataConnectorSource s, int i) => s.DatabaseDataConnector.DatabaseConnection.FormatParameter("Tag", i)));
+                    (s, i) => s.DatabaseDataConnector.DatabaseConnection.FormatParameter("Tag", i)));
 
-            stringBuilder.Replace(DatabaseCustomQueryDataProvider.TagsToken, replacementValue);
+            stringBuilder.Replace(TagsToken, replacementValue);
 
             return stringBuilder.ToString();
         }
@@ -105,14 +105,14 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
         {
             ValidationHelper.IsNotNull(sources, nameof(sources));
 
-            DatabaseDataConnectorSource[] databaseDataConnectorSourceArray = sources.ToArray<DatabaseDataConnectorSource>();
+            DatabaseDataConnectorSource[] databaseDataConnectorSourceArray = sources.ToArray();
 
             if (databaseDataConnectorSourceArray.Length != 1)
             {
                 throw new ArgumentOutOfRangeException(nameof(sources), DatabaseResources.DatabaseSingleReadQueryGenerationOutOfRange);
             }
 
-            if (this.CustomQuery.Contains(DatabaseCustomQueryDataProvider.TagsToken))
+            if (this.CustomQuery.Contains(TagsToken))
             {
                 throw new InvalidOperationException(DatabaseResources.DatabaseTagsTokenIsNotAllowedWhenGeneratingSingleReadQueries);
             }
@@ -123,17 +123,17 @@ namespace FendaVia.Renrivan.Connectors.Database.DataProvider
             {
                 DateTime valueToReplace = timeZone?.ConvertTimeFromUtc(start.Value) ?? start.Value;
 
-                stringBuilder.Replace(DatabaseCustomQueryDataProvider.StartToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
+                stringBuilder.Replace(StartToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
             }
 
             if (end.HasValue)
             {
                 DateTime valueToReplace = timeZone?.ConvertTimeFromUtc(end.Value) ?? end.Value;
 
-                stringBuilder.Replace(DatabaseCustomQueryDataProvider.EndToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
+                stringBuilder.Replace(EndToken, $"'{valueToReplace:yyyy-MM-dd HH:mm:ss}'");
             }
 
-            stringBuilder.Replace(DatabaseCustomQueryDataProvider.TagToken, databaseDataConnectorSourceArray[0].DatabaseDataConnector.DatabaseConnection.FormatParameter("Tag", 0));
+            stringBuilder.Replace(TagToken, databaseDataConnectorSourceArray[0].DatabaseDataConnector.DatabaseConnection.FormatParameter("Tag", 0));
 
             return stringBuilder.ToString();
         }

@@ -128,7 +128,7 @@ public abstract class DatabaseQueryDataProviderBase : DatabaseDataProviderBase
                     IEnumerable<DatabaseDataConnectorSource> selectedSources = contextsBatch.Select(ctx => ctx.Source).OfType<DatabaseDataConnectorSource>().Where(src => src != null);
                     yield return new DatabaseDataProviderQueryContext(
                         selectedSources,
-                        (IEnumerable<DatabaseDataConnectorSource> src) => this.GenerateBulkReadQuery(src, earliestStart, latestEnd, query.TimeZone),
+                        src => this.GenerateBulkReadQuery(src, earliestStart, latestEnd, query.TimeZone),
                         isBulkRead: true, sendTagParameters: SendTagsAsParameters)
                     {
                         TimeZone = query.TimeZone
@@ -143,7 +143,7 @@ public abstract class DatabaseQueryDataProviderBase : DatabaseDataProviderBase
             foreach (DataConnectorAcquisitionContextTimeSeries source in query.Sources)
             {
                 yield return new DatabaseDataProviderQueryContext([source.Source as DatabaseDataConnectorSource],
-                    (IEnumerable<DatabaseDataConnectorSource> src) => this.GenerateSingleReadQuery(src, source.StartTime, source.EndTime, query.TimeZone),
+                    src => this.GenerateSingleReadQuery(src, source.StartTime, source.EndTime, query.TimeZone),
                     isBulkRead: false, sendTagParameters: SendTagsAsParameters)
                 {
                     TimeZone = query.TimeZone
