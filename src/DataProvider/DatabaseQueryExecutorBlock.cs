@@ -138,11 +138,11 @@ public class DatabaseQueryExecutorBlock
             HashSet<DatabaseDataConnectorSource> sourcesAlreadyHavingAResult = new(executor.Results.SelectMany(r => r.Results).Select(ri => ri.Source));
 
             // à partir des erreurs, on crée des résultat partiel pour les sources qui n'ont pas encore de résultat (que s'ils n'en ont pas déjà car on les exclut de la liste à l'étape imédiatement suivante du pipeline).
-            IEnumerable<DatabaseAcquisitionResultItem> x = executor.errors.Select(err => new { err.UnhandledException, SourcesWithoutResults = err.Context.Sources.Except(sourcesAlreadyHavingAResult) }).SelectMany(err => err.SourcesWithoutResults.Select(src => new DatabaseAcquisitionResultItem(src, null, err.UnhandledException))).ToArray();
+            IEnumerable<DatabaseAcquisitionResultItem> errorResultItems = executor.errors.Select(err => new { err.UnhandledException, SourcesWithoutResults = err.Context.Sources.Except(sourcesAlreadyHavingAResult) }).SelectMany(err => err.SourcesWithoutResults.Select(src => new DatabaseAcquisitionResultItem(src, null, err.UnhandledException))).ToArray();
 
-            if (x.Any())
+            if (errorResultItems.Any())
             {
-                executor.globalResults.Add(new DatabaseAcquisitionResult(x.ToArray()));
+                executor.globalResults.Add(new DatabaseAcquisitionResult(errorResultItems));
             }
         }
 
