@@ -102,16 +102,16 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
             GetNumericValue = CreateGetterNumericValue(valueMetaData, null);
         }
 
-        private Func<DbDataReader, double?> CreateGetterNumericValue(DatabaseFieldMetaData metada, double? missingValue)
+        private Func<DbDataReader, double?> CreateGetterNumericValue(DatabaseFieldMetaData metadata, double? missingValue)
         {
-            var ordinal = metada.Ordinal;
-            if (metada.FieldType.IsAssignableFrom(typeof(double)))
+            var ordinal = metadata.Ordinal;
+            if (metadata.FieldType.IsAssignableFrom(typeof(double)))
             {
                 return (dbReader) =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?) dbReader.GetDouble(ordinal);
+                        return dbReader.IsDBNull(ordinal) ? missingValue : dbReader.GetDouble(ordinal);
                     }
                     catch (Exception ex)
                     {
@@ -121,7 +121,7 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(float)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(float)))
             {
                 return dbReader =>
                 {
@@ -137,13 +137,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(int)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(int)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?)dbReader.GetInt32(ordinal);
+                        return dbReader.IsDBNull(ordinal) ? missingValue : dbReader.GetInt32(ordinal);
                     }
                     catch (Exception ex)
                     {
@@ -153,13 +153,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(long)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(long)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?)dbReader.GetInt64(ordinal);
+                        return dbReader.IsDBNull(ordinal) ? missingValue : dbReader.GetInt64(ordinal);
                     }
                     catch (Exception ex)
                     {
@@ -169,13 +169,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(short)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(short)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?)dbReader.GetInt16(ordinal);
+                        return dbReader.IsDBNull(ordinal) ? missingValue : dbReader.GetInt16(ordinal);
                     }
                     catch (Exception ex)
                     {
@@ -185,13 +185,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(decimal)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(decimal)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?) Convert.ToDouble(dbReader.GetDecimal(ordinal));
+                        return dbReader.IsDBNull(ordinal) ? missingValue : Convert.ToDouble(dbReader.GetDecimal(ordinal));
                     }
                     catch (Exception ex)
                     {
@@ -201,13 +201,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(bool)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(bool)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal)? missingValue : (double?)Convert.ToDouble(dbReader.GetBoolean(ordinal));
+                        return dbReader.IsDBNull(ordinal)? missingValue : Convert.ToDouble(dbReader.GetBoolean(ordinal));
                     }
                     catch (Exception ex)
                     {
@@ -217,13 +217,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(byte)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(byte)))
             {
                 return dbReader =>
                 {
                     try
                     {
-                        return dbReader.IsDBNull(ordinal) ? missingValue : (double?) dbReader.GetByte(ordinal);
+                        return dbReader.IsDBNull(ordinal) ? missingValue : dbReader.GetByte(ordinal);
                     }
                     catch (Exception ex)
                     {
@@ -233,13 +233,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
                 };
             }
 
-            if (metada.FieldType.IsAssignableFrom(typeof(string)))
+            if (metadata.FieldType.IsAssignableFrom(typeof(string)))
             {
                 return dbReader => missingValue;
             }
 
             throw new NotSupportedException(
-                $"The {metada.FieldType} data type is not supported for parsing Database results values");
+                $"The {metadata.FieldType} data type is not supported for parsing Database results values");
         }
 
         private Func<DbDataReader, DateTime> CreateGetterDateTime(DatabaseFieldMetaData? timeMetaData, DateTime missingValue)
