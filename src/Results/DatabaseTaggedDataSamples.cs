@@ -23,16 +23,13 @@ namespace FendaVia.Renrivan.Connectors.Database.Results
             Func<DatabaseReadError, bool>? predicateErrorFilter = null)
         {
             var errorPredicate = predicateErrorFilter ?? (_ => true);
-            var result = Errors
+            return Errors
                 .Where(errorPredicate)
                 .Select(err => new DatabaseTaggedDataSample(err.Time, forcedTag ?? err.Tag, false)
                 {
                     NumericValue = err.Value,
                     TextValue = err.TextValue,
                 });
-            
-
-            return result;
         }
     }
 }

@@ -5,7 +5,7 @@ using FendaVia.Renrivan.Configuration;
 namespace FendaVia.Renrivan.Connectors.Database.Results
 {
     [LocalizableDisplayName(typeof(DatabaseResources), "DatabaseTextValueMapping")]
-    [DataContract(Namespace = "http://schemas.vendor.example/platform/1.0.0")]
+    [DataContract(Namespace = Consts.DataContractNamespace)]
     public class DatabaseTextValueMapping
     {
         public DatabaseTextValueMapping()
