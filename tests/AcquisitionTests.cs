@@ -11,7 +11,7 @@ using Microsoft.Data.Sqlite;
 namespace FendaVia.Renrivan.Connectors.Database.Tests;
 
 /// <summary>
-/// One test per job of the connector, through the registration and the platform's acquisition call.
+/// One test per use of the connector, through the registration and the platform's acquisition call.
 /// </summary>
 public class AcquisitionTests
 {
